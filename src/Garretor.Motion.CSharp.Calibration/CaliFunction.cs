@@ -252,6 +252,7 @@ namespace Garretor.Motion.Calibrations
             int width = 1292;
             byte[] Pixel1 = { 0, 1, 1, 2 };
             Pic_num = GetCameraCaliDataDot(xyzac1, Pixel1, height, width);
+            Console.WriteLine(Pic_num);
 
 
         }
@@ -278,7 +279,7 @@ namespace Garretor.Motion.Calibrations
 
         public static int GetRobotCaliDataDot(PositionArray motorpoztion, byte[] bytes, int width, int height)
         {
-            if (1 == GetRobotCaliData(motorpoztion.ToArray(), bytes, width, height))
+            if (1 == GetRobotCaliData(motorpoztion.ToArray(), bytes, height, width))
                 return 1;
             else
                 return 0;
