@@ -180,16 +180,12 @@ int Set_Ref_Csys(int Station_ID, int sizeof_Axis, const double *Axis_camera, con
 int ReadStructData(int Station_ID, const char *filename, int ArrayNum)
 {
     Station *s = station(Station_ID);
-    double limits[10], locked[2];
+    double locked[2];
     FILE *f;
     if (!s || ArrayNum < 1 || !(f = fopen(filename, "w"))) return 0;
-    for (int a = 0; a < 5; a++) {
-        limits[2 * a] = s->limit[a][0];
-        limits[2 * a + 1] = s->limit[a][1];
-    }
     locked[0] = s->th_A;
     locked[1] = s->th_C;
-    const double *lines[13] = { limits, s->workpiece, s->tool, locked, s->ref[0], s->ref[1], s->ref[2], s->altimeter,
+    const double *lines[13] = { s->limit[0], s->workpiece, s->tool, locked, s->ref[0], s->ref[1], s->ref[2], s->altimeter,
                                 s->points[0], s->points[1], s->points[2], s->points[3], s->points[4] };
     int sizes[13] = { 10, 3, 3, 2, 5, 5, 5, 5 * s->altimeter_num, 5 * s->points_num[0], 5 * s->points_num[1],
                       5 * s->points_num[2], 5 * s->points_num[3], 5 * s->points_num[4] };
@@ -320,9 +316,12 @@ int Single_Curve_Path_Generation(int curve_type, int key_points_num, const doubl
     if (3 * count > sizeof_curve_path_array) return 0;
     steps = (int)count - 1;
     for (int k = 0; k < steps; k++) {
-        double s = k * ds, t;
-        while (j < key_points_num - 2 && s >= start + segment(key_points_array, j)) start += segment(key_points_array, j++);
-        t = segment(key_points_array, j) > 0 ? (s - start) / segment(key_points_array, j) : 0;
+        double s = k * ds, length_j = segment(key_points_array, j), t;
+        while (j < key_points_num - 2 && s >= start + length_j) {
+            start += length_j;
+            length_j = segment(key_points_array, ++j);
+        }
+        t = length_j > 0 ? (s - start) / length_j : 0;
         for (int c = 0; c < 3; c++) {
             const double *p = key_points_array + 3 * j + c;
             curve_path_array[3 * k + c] = p[0] + (p[3] - p[0]) * t;
