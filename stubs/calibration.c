@@ -292,8 +292,8 @@ int Generate_PhotoPositon(int num_point, int sizeof_ref_axis5, const double *ref
         p[0] = num_point == 1 ? ref_axis5[0] : ref_axis5[0] - Target_width / 2 + Target_width * t;
         p[1] = ref_axis5[1];
         p[2] = ref_axis5[2];
-        p[3] = A_axis[0] + (A_axis[1] - A_axis[0]) * t;
-        p[4] = C_axis[0] + (C_axis[1] - C_axis[0]) * t;
+        p[3] = C_axis[0] + (C_axis[1] - C_axis[0]) * t;
+        p[4] = A_axis[0] + (A_axis[1] - A_axis[0]) * t;
     }
     return 1;
 }

@@ -250,7 +250,7 @@ namespace Garretor.Motion.Calibrations
 
             int height = 964;
             int width = 1292;
-            byte[] Pixel1 = { 0, 1, 1, 2 };
+            byte[] Pixel1 = new byte[height * width * 3];
             Pic_num = GetCameraCaliDataDot(xyzac1, Pixel1, height, width);
             Console.WriteLine(Pic_num);
 
@@ -259,17 +259,19 @@ namespace Garretor.Motion.Calibrations
         public static int Generate_PhotoPositonDot(int Pic_num, int Axis_num, PositionArray motorpoztion, double Target_width, double[] A_axis, double[] C_axis, int PhotoPositon_length, PositionArray[] PhotoPositon)
         {
 
-            double[] PhotoPositon1 = new double[1500];
-            int PhotoPositon_length1 = PhotoPositon_length;
+            double[] PhotoPositon1 = new double[5 * PhotoPositon.Length];
+            int PhotoPositon_length1 = Math.Min(PhotoPositon_length, PhotoPositon1.Length);
             if (1 == Generate_PhotoPositon(Pic_num, Axis_num, motorpoztion.ToArray(), Target_width, A_axis, C_axis, PhotoPositon_length1, PhotoPositon1))
             {
-                for (int i = 0; i < 1500; i++,i++,i++,i++,i++)
+                for (int i = 0; i < PhotoPositon1.Length; i++,i++,i++,i++,i++)
                 {
+                    if (PhotoPositon[i / 5] == null)
+                        PhotoPositon[i / 5] = new PositionArray();
                     PhotoPositon[i/5].X = (float)Math.Round( PhotoPositon1[i],3);
                     PhotoPositon[i / 5].Y = (float)Math.Round(PhotoPositon1[i+1],3);
                     PhotoPositon[i / 5].Z = (float)Math.Round(PhotoPositon1[i+2],3);
-                    PhotoPositon[i / 5].A = (float)Math.Round(PhotoPositon1[i+3],3);
-                    PhotoPositon[i / 5].C = (float)Math.Round(PhotoPositon1[i+4],3);
+                    PhotoPositon[i / 5].A = (float)Math.Round(PhotoPositon1[i+4],3);
+                    PhotoPositon[i / 5].C = (float)Math.Round(PhotoPositon1[i+3],3);
                 }
                 return 1;
             }
@@ -296,8 +298,8 @@ namespace Garretor.Motion.Calibrations
                 MotorData_Array[k++] = motorData[i].X;    // 参数X轴
                 MotorData_Array[k++] = motorData[i].Y;    // 参数Y轴
                 MotorData_Array[k++] = motorData[i].Z;    // 参数Z轴
-                MotorData_Array[k++] = motorData[i].A;    // 参数A轴
                 MotorData_Array[k++] = motorData[i].C;    // 参数C轴
+                MotorData_Array[k++] = motorData[i].A;    // 参数A轴
             }
 
             if (1 == Save_AltimeterData(Station_ID, Num_point, sizeof_MotorData, MotorData_Array))
@@ -315,8 +317,8 @@ namespace Garretor.Motion.Calibrations
                 axis5_5xN1[k++] = axis5_5xN[i].X;
                 axis5_5xN1[k++] = axis5_5xN[i].Y;
                 axis5_5xN1[k++] = axis5_5xN[i].Z;
-                axis5_5xN1[k++] = axis5_5xN[i].A;
                 axis5_5xN1[k++] = axis5_5xN[i].C;
+                axis5_5xN1[k++] = axis5_5xN[i].A;
             }
             if (1 == Reset_Lcoef17_Npionts(Station_ID, num_axis, num_point, axis5_5xN1))
                 return 1;

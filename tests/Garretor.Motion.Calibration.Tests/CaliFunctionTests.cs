@@ -124,6 +124,10 @@ namespace Garretor.Motion.Calibrations
             Assert.Equal(new double[] { 115, 50, 10, 90, 1 }, photos[3].ToArray());
             Assert.Equal(new double[5], photos[299].ToArray());
             Assert.Equal(0, CaliFunction.Generate_PhotoPositonDot(0, 5, Pose(100, 50, 10, 0, 0), 30, a, c, 1500, photos));
+            var few = new PositionArray[2];
+            Assert.Equal(0, CaliFunction.Generate_PhotoPositonDot(4, 5, Pose(100, 50, 10, 0, 0), 30, a, c, 1500, few));
+            Assert.Equal(1, CaliFunction.Generate_PhotoPositonDot(2, 5, Pose(100, 50, 10, 0, 0), 30, a, c, 1500, few));
+            Assert.Equal(new double[] { 115, 50, 10, 90, 1 }, few[1].ToArray());
         }
 
         [Fact]
@@ -174,11 +178,13 @@ namespace Garretor.Motion.Calibrations
             Assert.Equal(1, CaliFunction.Save_AltimeterDataDot(6, 1, points));
             Assert.Equal(1, CaliFunction.Reset_Lcoef17_NpiontsDot(6, 2, 1, points));
             Assert.Equal(0, CaliFunction.Reset_Lcoef17_NpiontsDot(6, 6, 1, points));
+            Assert.Equal(1, CaliFunction.Set_Ref_CsysDot(6, points[0], points[0], points[0], new double[2]));
             Assert.Equal(1, CaliFunction.ReadStructData(6, file, 13));
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(13, lines.Length);
-            Assert.Equal("1 2 3 4 5", lines[7]);
-            Assert.Equal("1 2 3 4 5", lines[9]);
+            Assert.Equal("1 2 3 5 4", lines[4]);
+            Assert.Equal(lines[4], lines[7]);
+            Assert.Equal(lines[4], lines[9]);
             Assert.Equal(1, CaliFunction.ReadStructData(6, file, 2));
             Assert.Equal(2, File.ReadAllLines(file).Length);
         }
