@@ -240,18 +240,17 @@ namespace Garretor.Motion.Calibrations
         //启动函数
         static void Main(string[] args)
         {
-            PositionArray xyzac1 = new PositionArray();
-            xyzac1.X = 1;
-            xyzac1.Y = 2;
-            xyzac1.Z = 3;
-            xyzac1.A = 4;
-            xyzac1.C = 5;
-            int Pic_num = 0;
+            PositionArray xyzac = new PositionArray();
+            xyzac.X = 1;
+            xyzac.Y = 2;
+            xyzac.Z = 3;
+            xyzac.A = 4;
+            xyzac.C = 5;
 
             int height = 964;
             int width = 1292;
-            byte[] Pixel1 = new byte[height * width * 3];
-            Pic_num = GetCameraCaliDataDot(xyzac1, Pixel1, height, width);
+            byte[] Pixel = new byte[height * width * 3];
+            int Pic_num = GetCameraCaliDataDot(xyzac, Pixel, height, width);
             Console.WriteLine(Pic_num);
 
 
