@@ -258,19 +258,19 @@ namespace Garretor.Motion.Calibrations
         public static int Generate_PhotoPositonDot(int Pic_num, int Axis_num, PositionArray motorpoztion, double Target_width, double[] A_axis, double[] C_axis, int PhotoPositon_length, PositionArray[] PhotoPositon)
         {
 
-            double[] PhotoPositon1 = new double[5 * PhotoPositon.Length];
-            int PhotoPositon_length1 = Math.Min(PhotoPositon_length, PhotoPositon1.Length);
-            if (1 == Generate_PhotoPositon(Pic_num, Axis_num, motorpoztion.ToArray(), Target_width, A_axis, C_axis, PhotoPositon_length1, PhotoPositon1))
+            double[] PhotoPositon_Array = new double[5 * PhotoPositon.Length];
+            int sizeof_PhotoPositon = Math.Min(PhotoPositon_length, PhotoPositon_Array.Length);
+            if (1 == Generate_PhotoPositon(Pic_num, Axis_num, motorpoztion.ToArray(), Target_width, A_axis, C_axis, sizeof_PhotoPositon, PhotoPositon_Array))
             {
-                for (int i = 0; i < PhotoPositon1.Length; i++,i++,i++,i++,i++)
+                for (int i = 0; i < PhotoPositon_Array.Length; i += 5)
                 {
                     if (PhotoPositon[i / 5] == null)
                         PhotoPositon[i / 5] = new PositionArray();
-                    PhotoPositon[i/5].X = (float)Math.Round( PhotoPositon1[i],3);
-                    PhotoPositon[i / 5].Y = (float)Math.Round(PhotoPositon1[i+1],3);
-                    PhotoPositon[i / 5].Z = (float)Math.Round(PhotoPositon1[i+2],3);
-                    PhotoPositon[i / 5].A = (float)Math.Round(PhotoPositon1[i+4],3);
-                    PhotoPositon[i / 5].C = (float)Math.Round(PhotoPositon1[i+3],3);
+                    PhotoPositon[i/5].X = (float)Math.Round( PhotoPositon_Array[i],3);
+                    PhotoPositon[i / 5].Y = (float)Math.Round(PhotoPositon_Array[i+1],3);
+                    PhotoPositon[i / 5].Z = (float)Math.Round(PhotoPositon_Array[i+2],3);
+                    PhotoPositon[i / 5].A = (float)Math.Round(PhotoPositon_Array[i+4],3);
+                    PhotoPositon[i / 5].C = (float)Math.Round(PhotoPositon_Array[i+3],3);
                 }
                 return 1;
             }
