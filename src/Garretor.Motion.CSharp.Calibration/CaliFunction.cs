@@ -309,17 +309,17 @@ namespace Garretor.Motion.Calibrations
         public static int Reset_Lcoef17_NpiontsDot(int Station_ID, int num_axis, int num_point, PositionArray[] axis5_5xN)
         {
             int axis5_N = num_point * 5;
-            double[] axis5_5xN1 = new double[axis5_N];
+            double[] axis5_5xN_Array = new double[axis5_N];
             int k = 0;
             for (int i = 0; i < num_point; i++)
             {
-                axis5_5xN1[k++] = axis5_5xN[i].X;
-                axis5_5xN1[k++] = axis5_5xN[i].Y;
-                axis5_5xN1[k++] = axis5_5xN[i].Z;
-                axis5_5xN1[k++] = axis5_5xN[i].C;
-                axis5_5xN1[k++] = axis5_5xN[i].A;
+                axis5_5xN_Array[k++] = axis5_5xN[i].X;
+                axis5_5xN_Array[k++] = axis5_5xN[i].Y;
+                axis5_5xN_Array[k++] = axis5_5xN[i].Z;
+                axis5_5xN_Array[k++] = axis5_5xN[i].C;
+                axis5_5xN_Array[k++] = axis5_5xN[i].A;
             }
-            if (1 == Reset_Lcoef17_Npionts(Station_ID, num_axis, num_point, axis5_5xN1))
+            if (1 == Reset_Lcoef17_Npionts(Station_ID, num_axis, num_point, axis5_5xN_Array))
                 return 1;
             else
                 return 0;
