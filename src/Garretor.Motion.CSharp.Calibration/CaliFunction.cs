@@ -343,8 +343,7 @@ namespace Garretor.Motion.Calibrations
         {
             if (axis5 == null)
             {
-                PositionArray pos_axis = new PositionArray();
-                axis5 = pos_axis;
+                axis5 = new PositionArray();
             }
             if (1 == PosAngToAxis5(Station_ID, pos_ang.Length, pos_ang, axis5.GetLength, axis5.Motor_Array))
             {
